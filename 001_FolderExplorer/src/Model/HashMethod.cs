@@ -1,0 +1,10 @@
+namespace FolderExplorer.Model
+{
+    public enum HashMethod
+    {
+        None,
+        MD5,
+        SHA1,
+        SHA256,
+    }
+}
