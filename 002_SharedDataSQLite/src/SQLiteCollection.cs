@@ -251,7 +251,9 @@ namespace Shared.Data.SQLite
 			string sql = "SELECT " + PrimaryColumnSchema.Column.Name + " FROM " + TableSchema.Table.Name;
 
 			if (!string.IsNullOrEmpty(QueryCondition))
-				sql += " WHERE " + QueryCondition + ";";
+				sql += " WHERE " + QueryCondition;
+
+			sql += " ORDER BY " + PrimaryColumnSchema.Column.Name + ";";
 
 			var l = Connection.Query<int>(sql);
 
@@ -614,8 +616,8 @@ namespace Shared.Data.SQLite
 			{
 				string sql = SqlHelper.BuildSelectQuery(typeof(T), true, true, null);
 
-				if (CachedItems.ContainsKey(index))
-					return CachedItems[index];
+				if (CachedItems.ContainsKey(IndexToId[index]))
+					return CachedItems[IndexToId[index]];
 
 				if (string.IsNullOrEmpty(QueryCondition))
 					sql += string.Format(" = {0};", IndexToId[index]);
@@ -628,7 +630,7 @@ namespace Shared.Data.SQLite
 				if (v is INotifyPropertyChanged)
 					(v as INotifyPropertyChanged).PropertyChanged += SQLiteCollection_PropertyChanged;
 
-				CachedItems.Add(index, v);
+				CachedItems.Add(IndexToId[index], v);
 
 				return v;
 			}
@@ -637,7 +639,7 @@ namespace Shared.Data.SQLite
 				if (IsReadOnly)
 					throw new ReadOnlyException();
 
-				var old = CachedItems[index];
+				var old = CachedItems[IndexToId[index]];
 
 				if (!IsViewExist())
 				{

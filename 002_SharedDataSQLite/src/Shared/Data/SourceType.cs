@@ -1,0 +1,11 @@
+namespace Shared.Data
+{
+	/// <summary>
+	/// What a collection reads from.
+	/// </summary>
+	public enum SourceType
+	{
+		Table,
+		View,
+	}
+}
