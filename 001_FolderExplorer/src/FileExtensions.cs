@@ -77,10 +77,10 @@ namespace FolderExplorer
             // The cache key is lowercase, but the registry lookup below gets the original text.
             string ext = extension.ToLower();
 
-            LoadList();
-
             lock (lockObject)
             {
+                LoadList();
+
                 if (AppNameList.ContainsKey(ext))
                 {
                     return (AppNameList[ext]);

@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Security.AccessControl;
 using System.Threading;
 using System.Threading.Tasks;
+using FolderExplorer.Model;
 
 namespace FolderExplorer
 {

@@ -1,4 +1,3 @@
-using Shared.Component;
 using System;
 using System.Extension;
 

@@ -23,13 +23,26 @@ namespace Shared.Windows
         }
 
         /// <summary>
-        /// The files of path, read once. A folder that cannot be listed gives an empty list.
+        /// The files of path, read once. A folder that cannot be listed gives an empty list; a
+        /// file whose details cannot be read is listed with the reason in FileData.Error.
         /// </summary>
         public static List<FileData> EnumerateFilesData(string path, string searchPattern, SearchOption searchOption)
         {
             try
             {
-                return new DirectoryInfo(path).EnumerateFiles(searchPattern, searchOption).Select(n => new FileData(n)).ToList();
+                var list = new List<FileData>();
+                foreach (var info in new DirectoryInfo(path).EnumerateFiles(searchPattern, searchOption))
+                {
+                    try
+                    {
+                        list.Add(new FileData(info));
+                    }
+                    catch (Exception ex) when (ex is UnauthorizedAccessException || ex is IOException)
+                    {
+                        list.Add(new FileData(info, ex.Message));
+                    }
+                }
+                return list;
             }
             catch (Exception ex) when (ex is UnauthorizedAccessException || ex is IOException)
             {

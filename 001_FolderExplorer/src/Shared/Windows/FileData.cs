@@ -15,6 +15,10 @@ namespace Shared.Windows
         public DateTime LastAccessTime { get; set; }
         public DateTime LastWriteTime { get; set; }
         public long Length { get; set; }
+        /// <summary>
+        /// Why the file's details could not be read; null when they were.
+        /// </summary>
+        public string Error { get; set; }
 
         public FileData(FileSystemInfo info)
         {
@@ -25,6 +29,16 @@ namespace Shared.Windows
             LastAccessTime = info.LastAccessTime;
             LastWriteTime = info.LastWriteTime;
             Length = (info as FileInfo)?.Length ?? 0;
+        }
+
+        /// <summary>
+        /// A listed entry whose details could not be read: only its names and the reason.
+        /// </summary>
+        public FileData(FileSystemInfo info, string error)
+        {
+            Name = info.Name;
+            FullName = info.FullName;
+            Error = error;
         }
     }
 }
