@@ -132,6 +132,10 @@ namespace FolderExplorer
         private string columnsCreation = "";
         private readonly string config = "Config";
         private string windowFile = "";
+        /// <summary>
+        /// The /D file the scan started by /F saves to when it completes; null once saved.
+        /// </summary>
+        private string? saveDataPath;
         public MainWindow()
         {
             // Log stays null until it is created below. ClearAll, called last, clears Log,
@@ -682,8 +686,8 @@ namespace FolderExplorer
         public async void SaveDatabase(string filename)
         {
             // A null name, or a file that no longer exists, brings up the save dialog. "Save as"
-            // always passes null to force it.
-            if (string.IsNullOrWhiteSpace(filename) || !System.IO.File.Exists(filename))
+            // always passes null to force it. The /D file is saved without it.
+            if ((string.IsNullOrWhiteSpace(filename) || !System.IO.File.Exists(filename)) && (filename == null || filename != this.saveDataPath))
             {
                 // ダイアログを出して選択させる
                 SaveFileDialog dialog = new SaveFileDialog();
@@ -1022,6 +1026,12 @@ namespace FolderExplorer
                 // Marking the data as updated enables Save for data that has no file name yet.
                 this.IsDataUpdated = true;
                 this.UpdateStatusBarLabel();
+                // The scan started by /F saves its data to the /D file once, with no dialog.
+                if (!string.IsNullOrWhiteSpace(this.saveDataPath))
+                {
+                    this.SaveDatabase(this.saveDataPath);
+                    this.saveDataPath = null;
+                }
             });
         }
         /// <summary>
@@ -1151,6 +1161,7 @@ namespace FolderExplorer
             {
                 if(!string.IsNullOrWhiteSpace(Parameter.SearchPath) && System.IO.Directory.Exists(Parameter.SearchPath) )
                 {
+                    this.saveDataPath = Parameter.SaveDataPath;
                     this.SelectFolder(Parameter.SearchPath);
                 }
                 else if(!string.IsNullOrWhiteSpace(Parameter.OpenDataPath) && System.IO.File.Exists(Parameter.OpenDataPath))

@@ -247,7 +247,7 @@ namespace FolderExplorer.Model
         /// Like Date, the three file times are kept as 32-character string columns and stay null
         /// until assigned.
         /// </summary>
-        [DataGridExtension(Header = "{HeaderCreattionDate}", Width = 120, Format="yyyy/MM/dd HH:mm:ss")]
+        [DataGridExtension(Header = "{HeaderCreationDate}", Width = 120, Format="yyyy/MM/dd HH:mm:ss")]
         [DisplayName("作成日時")]
         [Description("作成日時")]
         [Column(Name = "CreationTime", DataType = typeof(string), Length = 32)]

@@ -13,6 +13,7 @@ namespace Shared
         public event PropertyChangedEventHandler PropertyChanged;
 
         private bool _IsDirty;
+        [Browsable(false)]
         public bool IsDirty
         {
             get { return _IsDirty; }
