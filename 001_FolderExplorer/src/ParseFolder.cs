@@ -117,9 +117,8 @@ namespace FolderExplorer
             {
                 folder.UpdateStatus = Model.UpdateStatus.Updated;
                 folder.Date = DateTime.Now;
-                folder.Parent = null;
                 folder.FolderFullName = di.FullName;
-                folder.FolderName = di.FullName;
+                folder.FolderName = folder.Parent == null ? di.FullName : di.Name;
                 folder.Attributes = di.Attributes;
                 folder.CreationTime = di.CreationTime;
                 folder.LastAccessTime = di.LastAccessTime;
@@ -497,6 +496,9 @@ namespace FolderExplorer
         /// <param name="node"></param>
         private void UpdateChildNodeUpdateStatus(FolderNode node, Model.UpdateStatus status)
         {
+            // The folder is gone, so its file listing is empty: its files are marked Deleted and
+            // taken off its and its ancestors' totals, as a deleted file's are.
+            node.UpdateFiles(true);
             foreach (var childnode in node.Children)
             {
                 childnode.UpdateStatus = status;

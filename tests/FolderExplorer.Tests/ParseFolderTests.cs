@@ -217,6 +217,62 @@ namespace FolderExplorer.Tests
         }
 
         [Fact]
+        public void UpdateOnASubfolder_KeepsItInItsTreeAndCountsItsNewFileInTheRoot()
+        {
+            Make("data/docs/a.md", "1");
+            Make("data/docs/deep/z.cs", "22");
+            Make("data/pics/p.png", "333");
+            Directory.SetLastWriteTime(Path.Combine(dir, "data/docs"), Old);
+            var parser = new ParseFolder();
+            var root = Run(parser, () => parser.Parse(Path.Combine(dir, "data")));
+            var docs = Child(root, "docs");
+
+            Make("data/docs/b.txt", "4444");
+            Run(parser, () => parser.Update(docs));
+            Number(root);
+
+            Assert.True(docs.UpdateStatus.HasFlag(UpdateStatus.Updated));
+            Assert.Same(root, docs.Parent);
+            Assert.Equal("docs", docs.FolderName);
+            Assert.Equal(root.ID, docs.ParentID);
+            Assert.Equal(UpdateStatus.Added, File_(docs, "b.txt").UpdateStatus);
+            Assert.Equal(4, root.FolderFileCount);
+            Assert.Equal(10, root.FolderSize);
+        }
+
+        [Fact]
+        public void RescanAfterAFolderIsRemoved_TakesItsFilesOffTheTotalsUntilItIsBack()
+        {
+            Make("data/r.txt", "1");
+            Make("data/docs/a.md", "22");
+            Make("data/pics/p.png", "333");
+            Make("data/pics/old/o.gif", "4444");
+            var parser = new ParseFolder();
+            var root = Run(parser, () => parser.Parse(Path.Combine(dir, "data")));
+            Assert.Equal(4, root.FolderFileCount);
+
+            var pics = Path.Combine(dir, "data/pics");
+            var moved = Path.Combine(dir, "pics-away");
+            Directory.Move(pics, moved);
+            Run(parser, () => parser.Update(root));
+
+            Assert.Equal(UpdateStatus.Deleted, Child(root, "pics").UpdateStatus);
+            Assert.Equal(UpdateStatus.Deleted, File_(Child(Child(root, "pics"), "old"), "o.gif").UpdateStatus);
+            Assert.Equal(2, root.FolderFileCount);
+            Assert.Equal(3, root.FolderSize);
+            Assert.Empty(Child(root, "pics").FileTypeList);
+
+            // Nothing more comes off at the next rescan, and it all counts again once it is back.
+            Run(parser, () => parser.Update(root));
+            Assert.Equal(2, root.FolderFileCount);
+            Directory.Move(moved, pics);
+            Run(parser, () => parser.Update(root));
+            Assert.Equal(4, root.FolderFileCount);
+            Assert.Equal(10, root.FolderSize);
+            Assert.Equal(UpdateStatus.Added, File_(Child(Child(root, "pics"), "old"), "o.gif").UpdateStatus);
+        }
+
+        [Fact]
         public void Rescan_ComparesTheChosenElementsAlwaysSizeAndHashWhenHashing()
         {
             GlobalOptions.Options.HashMethod = HashMethod.MD5;
