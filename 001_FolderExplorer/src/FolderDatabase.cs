@@ -102,10 +102,11 @@ namespace FolderExplorer
 
         /// <summary>
         /// Writes the trees to file, replacing a file that exists. The rows are copies, so the
-        /// nodes shown stay unbound from the collections.
+        /// nodes shown stay unbound from the collections. Returns true once all is written.
         /// </summary>
-        public void Save(string file, ThreadSafeObservableCollection<FolderNode> roots)
+        public bool Save(string file, ThreadSafeObservableCollection<FolderNode> roots)
         {
+            bool result = false;
             IsSaving = true;
             Progress = 0;
             StartedEvent?.Invoke(this, new FolderEventArgs());
@@ -120,13 +121,13 @@ namespace FolderExplorer
                     File.Delete(file);
                 }
                 CreateCollections();
-                folders.OpenDatabase(file, true);
-                files.OpenDatabase(file, true);
-                errorFiles.OpenDatabase(file, true);
-                creationDates.OpenDatabase(file, true);
-                lastAccessDates.OpenDatabase(file, true);
-                lastWriteDates.OpenDatabase(file, true);
-                fileTypes.OpenDatabase(file, true);
+                OpenTable(folders, file, true);
+                OpenTable(files, file, true);
+                OpenTable(errorFiles, file, true);
+                OpenTable(creationDates, file, true);
+                OpenTable(lastAccessDates, file, true);
+                OpenTable(lastWriteDates, file, true);
+                OpenTable(fileTypes, file, true);
                 folders.CreateTable();
                 files.CreateTable();
                 errorFiles.CreateTable();
@@ -151,6 +152,7 @@ namespace FolderExplorer
                 WriteRows(fileTypes, rows.FileTypes, true);
                 Progress = 100;
                 StatusEvent?.Invoke(this, new FolderEventArgs(Properties.Resources.LogCompleteToSave));
+                result = true;
             }
             catch (Exception ex)
             {
@@ -163,6 +165,7 @@ namespace FolderExplorer
                 IsSaving = false;
             }
             CompletedEvent?.Invoke(this, new FolderEventArgs());
+            return result;
         }
 
         /// <summary>
@@ -310,15 +313,16 @@ namespace FolderExplorer
         }
 
         /// <summary>
-        /// Opens the collection's table; false when the file has no such table. When the file
-        /// cannot be opened at all, the connection the collection made is closed here, as the
-        /// collection's Dispose only closes connections that it had registered.
+        /// Opens the collection's table (only the connection, for a save); false when the file has
+        /// no such table. When the file cannot be opened at all, the connection the collection
+        /// made is closed here, as the collection's Dispose only closes connections that it had
+        /// registered.
         /// </summary>
-        private static bool OpenTable<T>(SQLiteCollection<T> collection, string file)
+        private static bool OpenTable<T>(SQLiteCollection<T> collection, string file, bool connectionOnly = false)
         {
             try
             {
-                return collection.OpenDatabase(file);
+                return collection.OpenDatabase(file, connectionOnly);
             }
             catch (Exception)
             {

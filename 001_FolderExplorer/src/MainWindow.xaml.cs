@@ -17,6 +17,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Extension;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -506,9 +507,16 @@ namespace FolderExplorer
             // The options dirty flag is cleared before the dialog opens. The options are saved
             // only when the dialog returns true.
             GlobalOptions.Options.IsDirty = false;
+            // The editors write to the options at once, so Cancel puts back the values they had.
+            OptionModel original = new OptionModel();
+            GlobalOptions.Options.CopyTo(original);
             if (dialog.ShowDialog() == true)
             {
                 GlobalOptions.Save();
+            }
+            else
+            {
+                original.CopyTo(GlobalOptions.Options);
             }
         }
         private void FileAndFolderPropertyDialog(Control control)
@@ -565,6 +573,9 @@ namespace FolderExplorer
             this.dataGridErrorFiles.ItemsSource = null;
             this.dataGridFolders.ItemsSource = null;
             this.dataGridFileTypes.ItemsSource = null;
+            this.dataGridCreation.ItemsSource = null;
+            this.dataGridLastAccess.ItemsSource = null;
+            this.dataGridLastWrite.ItemsSource = null;
             this.statusLabelStatus.Text = "";
             this.textBoxPath.Text = "";
             this.DataFileName = null;
@@ -595,6 +606,9 @@ namespace FolderExplorer
             this.dataGridErrorFiles.ItemsSource = null;
             this.dataGridFolders.ItemsSource = null;
             this.dataGridFileTypes.ItemsSource = null;
+            this.dataGridCreation.ItemsSource = null;
+            this.dataGridLastAccess.ItemsSource = null;
+            this.dataGridLastWrite.ItemsSource = null;
             this.statusLabelStatus.Text = "";
             this.textBoxPath.Text = "";
             this.DataFileName = null;
@@ -724,12 +738,19 @@ namespace FolderExplorer
                     // For example, 1000 items give 1000 + 7000 / 20 = 1350, and 10 items give 10 +
                     // 70 / 20 = 13.
                     this.folderDatabase.TotalCount = this.folderDatabase.TotalCount + (this.folderDatabase.TotalCount * 7) / 20;
-                    Task t = new Task(() =>
+                    Task<bool> t = new Task<bool>(() =>
                     {
-                        this.folderDatabase.Save(filename, this.RootFolderNode);
+                        return this.folderDatabase.Save(filename, this.RootFolderNode);
                     });
                     t.Start();
                     await t;
+                    // Once written, the file is the current one, as after a load.
+                    if (t.Result)
+                    {
+                        this.DataFileName = filename;
+                        this.IsDataUpdated = false;
+                        this.UpdateApplicationTitle();
+                    }
                     this.textBlockProgressLabel.Visibility = Visibility.Hidden;
                     this.progressStatus.Visibility = Visibility.Hidden;
                     this.textBlockProgressNumber.Visibility = Visibility.Hidden;
@@ -1248,9 +1269,9 @@ namespace FolderExplorer
         }
         private void dataGridSearchResult_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if(sender is ListBox)
+            if(sender is ListBox || sender is DataGrid)
             {
-                ListBox control = (ListBox)sender;
+                System.Windows.Controls.Primitives.Selector control = (System.Windows.Controls.Primitives.Selector)sender;
                 if(control.SelectedItem != null && control.SelectedItem is LogItem)
                 {
                     LogItem item = (LogItem)control.SelectedItem;
@@ -1266,7 +1287,7 @@ namespace FolderExplorer
                         }
                         item.Folder.IsSelected = true;
                         this.treeView.UpdateLayout();
-                        ((ListBox)sender).Focus();
+                        control.Focus();
                     }
                 }
             }
@@ -1295,6 +1316,13 @@ namespace FolderExplorer
                 {
                     FolderNode item = (FolderNode)((DataGrid)sender).SelectedItem;
                     target = $"{item.FolderFullName}";
+                }
+                else if (((DataGrid)sender).SelectedItem is LogItem)
+                {
+                    // A search hit: a file hit has FileFullName, a folder hit its full path in
+                    // FolderName.
+                    LogItem item = (LogItem)((DataGrid)sender).SelectedItem;
+                    target = string.IsNullOrEmpty(item.FileFullName) ? item.FolderName : item.FileFullName;
                 }
             }
             // File.Exists and Directory.Exists return false for null. With nothing selected,

@@ -69,7 +69,7 @@ namespace FolderExplorer.Tests
             {
                 db.TotalCount = roots[0].FolderFolderCount + roots[0].FolderFileCount;
                 db.TotalCount = db.TotalCount + (db.TotalCount * 7) / 20;
-                db.Save(file, roots);
+                Assert.True(db.Save(file, roots));
             }
         }
 
@@ -133,6 +133,17 @@ namespace FolderExplorer.Tests
             Assert.Equal(Flatten(second).Select(Describe), Flatten(loaded).Select(Describe));
             Assert.Equal(new long[] { 0, 0, 2 }, loaded.Select(n => n.ParentID).Concat(loaded[1].Children.Select(n => n.ParentID)));
             Assert.Equal(4, db.FolderIndex);
+        }
+
+        [Fact]
+        public void SaveThatCannotWriteTheFileReturnsFalse()
+        {
+            var db = new FolderDatabase();
+            using (db)
+            {
+                Assert.False(db.Save(Path.Combine(dir, "missing", "data.fed"), Scan(dir)));
+            }
+            Assert.False(db.IsSaving);
         }
 
         [Fact]

@@ -175,16 +175,20 @@ namespace System.Windows.Controls.Extension
             // Placed from the lowest index up, each column lands where it was.
             foreach (var pair in order.OrderBy(p => p.Key))
             {
-                if (pair.Key < grid.Columns.Count)
+                if (pair.Key >= 0 && pair.Key < grid.Columns.Count)
                 {
                     pair.Value.DisplayIndex = pair.Key;
                 }
             }
         }
 
+        /// <summary>
+        /// A grid never shown has DisplayIndex -1 on every column: its position in Columns is
+        /// written instead.
+        /// </summary>
         public static void ExportColumnsConfig(this DataGrid grid, string file)
         {
-            var lines = grid.Columns.Select(c => c.SortMemberPath + "\t" + c.Visibility + "\t" + c.DisplayIndex.ToString(CultureInfo.InvariantCulture));
+            var lines = grid.Columns.Select(c => c.SortMemberPath + "\t" + c.Visibility + "\t" + (c.DisplayIndex < 0 ? grid.Columns.IndexOf(c) : c.DisplayIndex).ToString(CultureInfo.InvariantCulture));
             File.WriteAllLines(file, lines);
         }
 
