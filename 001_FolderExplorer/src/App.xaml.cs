@@ -30,7 +30,7 @@ namespace FolderExplorer
                             {
                                 break;
                             }
-                            switch (arg[1])
+                            switch (arg.Length < 2 ? '\0' : arg[1])
                             {
                                 case 'F':
                                     i++;

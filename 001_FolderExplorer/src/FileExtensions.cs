@@ -149,13 +149,8 @@ namespace FolderExplorer
                         if (rkOpenWith != null)
                         {
                             string[] openWithProgIDs = rkOpenWith.GetValueNames();
-                            // An OpenWithProgids key with no values returns "" at once and skips
-                            // the fallbacks below.
-                            if ((openWithProgIDs == null) || (openWithProgIDs.Length == 0))
-                            {
-                                return ("");
-                            }
-                            // A description found here replaces any found among the subkeys.
+                            // A description found here replaces any found among the subkeys; a key
+                            // with no values leaves it, and the fallbacks below still apply.
                             foreach (var name in openWithProgIDs)
                             {
                                 s = ReadDefaultValue(name);

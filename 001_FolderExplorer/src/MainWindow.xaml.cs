@@ -1200,9 +1200,9 @@ namespace FolderExplorer
         /// </summary>
         private void Window_Closing(object? sender, CancelEventArgs e)
         {
-            // Closing is refused while a parse runs or the database is loading. Layout and
-            // settings are written only when the close goes ahead.
-            if(this.parseFolder.IsRunning() || this.folderDatabase.IsLoading) 
+            // Closing is refused while a parse runs or the database is loading or saving. Layout
+            // and settings are written only when the close goes ahead.
+            if(this.parseFolder.IsRunning() || this.folderDatabase.IsLoading || this.folderDatabase.IsSaving) 
             {
                 System.Windows.MessageBox.Show(Properties.Resources.IsRunning, Properties.Resources.IsRunningTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
                 e.Cancel = true;
@@ -1649,7 +1649,15 @@ namespace FolderExplorer
                                     {
                                         Verb = "edit"
                                     };
-                                    Process.Start(processStartInfo);
+                                    // A file type with an open but no edit verb makes the start throw.
+                                    try
+                                    {
+                                        Process.Start(processStartInfo);
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        System.Windows.MessageBox.Show(ex.Message, Properties.Resources.MessageErrorTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                                    }
                                     return;
                                 }
                             }
@@ -1885,7 +1893,15 @@ namespace FolderExplorer
                                     {
                                         Verb = "edit"
                                     };
-                                    Process.Start(processStartInfo);
+                                    // A file type with an open but no edit verb makes the start throw.
+                                    try
+                                    {
+                                        Process.Start(processStartInfo);
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        System.Windows.MessageBox.Show(ex.Message, Properties.Resources.MessageErrorTitle, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                                    }
                                     return;
                                 }
                             }

@@ -82,14 +82,14 @@ namespace FolderExplorer
 
 
 
-            // When subfolders exist, the root's files are awaited first, so its size and file
-            // count are ready before ExplorerFolderMainAsync adds them to the totals.
+            // The root's files are awaited either way, so its size and file count are ready before
+            // ExplorerFolderMainAsync adds them to the totals.
             if (Directory.GetDirectories(path).Length != 0)       //子フォルダがあるのでファイルを先に取得しておく
             {
                 await folder.UpdateFiles(false);
             }
             else
-                folder.UpdateFiles(false);
+                await folder.UpdateFiles(false);
             CallsktackCount = 0;
             ExplorerFolderMainAsync(folder, false);
             return folder;
@@ -127,7 +127,11 @@ namespace FolderExplorer
             else
                 folder.UpdateStatus = Model.UpdateStatus.Same;
 
-
+            // ExplorerFolderMainAsync counts the folder again, so its old share comes off first.
+            Interlocked.Decrement(ref _TotalFolderCount);
+            Interlocked.Add(ref _TotalFolderSize, folder.SizeInFolder * -1);
+            Interlocked.Add(ref _TotalFileCount, folder.Files.Count * -1);
+            Interlocked.Add(ref _TotalErrorFileCount, folder.ErrorFileCount * -1);
             await folder.UpdateFiles(true);
             CallsktackCount = 0;
             //start folder search
@@ -193,6 +197,7 @@ namespace FolderExplorer
             Interlocked.Increment(ref _TotalFolderCount);
             Interlocked.Add(ref _TotalFolderSize, folder.SizeInFolder);
             Interlocked.Add(ref _TotalFileCount, folder.Files.Count);
+            Interlocked.Add(ref _TotalErrorFileCount, folder.ErrorFileCount);
 
             // Each run gets a new source. Cancel before any run has started does nothing, because
             // the field is still null.
@@ -361,6 +366,14 @@ namespace FolderExplorer
                                 // The status from the file reload is ORed in, so an earlier
                                 // Updated mark is kept.
                                 currentNode.UpdateStatus |= refStatus;
+                                // A folder gone at an earlier rescan and back now is Added and
+                                // counts again, as a returning file does.
+                                if (currentNode.UpdateStatus.HasFlag(Model.UpdateStatus.Deleted))
+                                {
+                                    currentNode.UpdateStatus = Model.UpdateStatus.Added;
+                                    Interlocked.Increment(ref _TotalFolderCount);
+                                    Interlocked.Add(ref _TotalFileCount, currentNode.Files.Count);
+                                }
 
 
                                 Interlocked.Add(ref _TotalFolderSize, currentNode.SizeInFolder);
@@ -378,11 +391,12 @@ namespace FolderExplorer
 
 
                 // Any stored child whose name is not in the current disk listing is marked Deleted
-                // and its counts are taken off the totals. Its whole subtree and its files are
-                // then marked Deleted as well.
+                // and its counts are taken off the totals, once: a child already Deleted was taken
+                // off at an earlier rescan. Its whole subtree and its files are then marked Deleted
+                // as well.
                 foreach (var folder in node.Children)
                 {
-                    if (!FindNode(dirs, folder.FolderName))
+                    if (!FindNode(dirs, folder.FolderName) && !folder.UpdateStatus.HasFlag(Model.UpdateStatus.Deleted))
                     {
                         //消えたフォルダ---------------------------
                         folder.UpdateStatus = Model.UpdateStatus.Deleted;
@@ -469,12 +483,16 @@ namespace FolderExplorer
             node.IsParsed = true;
             foreach (var item in listFolders)
             {
-                // This task is not awaited. Completion is tracked through CallsktackCount instead.
-                var task = threadPool.RunTask(() => {  ExplorerFolderAsync(item.Key, item.Value, fDiffCheck); });
+                // This task is not awaited. Completion is tracked through CallsktackCount instead:
+                // the child is counted before its task starts, and the task drops that count once
+                // the child's scan holds its own, so the wait loop never sees zero while a child
+                // task is still queued.
+                var task = threadPool.RunTask(() => {  ExplorerFolderAsync(item.Key, item.Value, fDiffCheck); Interlocked.Decrement(ref CallsktackCount); });
                 // When the pool gives back no task, the child is scanned inline on this call, so
                 // no folder is skipped.
                 if (task != null)
                 {
+                    Interlocked.Increment(ref CallsktackCount);
                     task.Start();
                 }
                 else
@@ -501,6 +519,14 @@ namespace FolderExplorer
             node.UpdateFiles(true);
             foreach (var childnode in node.Children)
             {
+                // Each subfolder comes off the totals too, unless it was gone already. Its error
+                // files are in the ErrorFileCount the deleted folder took off.
+                if (!childnode.UpdateStatus.HasFlag(Model.UpdateStatus.Deleted))
+                {
+                    Interlocked.Decrement(ref _TotalFolderCount);
+                    Interlocked.Add(ref _TotalFolderSize, childnode.SizeInFolder * -1L);
+                    Interlocked.Add(ref _TotalFileCount, childnode.Files.Count * -1);
+                }
                 childnode.UpdateStatus = status;
                 if (childnode.Children != null)
                 {

@@ -72,7 +72,7 @@ namespace FolderExplorer
                             () =>
                             {
                                 Interlocked.Decrement(ref threadcount);
-                                RaisePropertyChanged(nameof(MaxThreadCount));
+                                RaisePropertyChanged(nameof(ThreadCount));
                             }
                             );
                         return (tasks[i]);

@@ -135,6 +135,22 @@ namespace FolderExplorer.Tests
         }
 
         [Fact]
+        public void Scan_CompletesOnlyOnceEveryFolderOfADeepTreeIsScanned()
+        {
+            // A chain of 20 folders: each child scan is a pool task that may still be queued when
+            // its parent's scan ends.
+            Make("root/" + string.Join("/", Enumerable.Range(0, 20).Select(i => "d" + i)));
+            for (int i = 0; i < 10; i++)
+            {
+                var parser = new ParseFolder();
+                long counted = 0;
+                parser.CompletedEvent += (s, e) => counted = parser.TotalFolderCount;
+                Run(parser, () => parser.Parse(Path.Combine(dir, "root")));
+                Assert.Equal(21, counted);
+            }
+        }
+
+        [Fact]
         public void TwoRoots_AreNumberedOneAfterTheOtherWithLinksToTheirFolders()
         {
             Make("a/a1.txt", "1");
@@ -200,6 +216,8 @@ namespace FolderExplorer.Tests
             Assert.Equal(4, sub1.FolderFileCount);
             Assert.Equal(34, root.FolderSize);
             Assert.Equal(6, root.FolderFileCount);
+            Assert.Equal(34, parser.TotalFolderSize);
+            Assert.Equal(4, parser.TotalFolderCount);
             // The day x and y shared is gone: x is now written today and y is deleted.
             Assert.False(sub1.FilesByLastWrite.ContainsKey(Old.Date));
             Assert.Equal(2, sub1.FileTypeList[".txt"].FileCount);
@@ -214,6 +232,8 @@ namespace FolderExplorer.Tests
             Assert.Equal(UpdateStatus.Same, File_(sub1, "new.txt").UpdateStatus);
             Assert.Equal(34, root.FolderSize);
             Assert.Equal(6, root.FolderFileCount);
+            Assert.Equal(34, parser.TotalFolderSize);
+            Assert.Equal(4, parser.TotalFolderCount);
         }
 
         [Fact]
@@ -261,15 +281,20 @@ namespace FolderExplorer.Tests
             Assert.Equal(2, root.FolderFileCount);
             Assert.Equal(3, root.FolderSize);
             Assert.Empty(Child(root, "pics").FileTypeList);
+            // The subfolder "old" comes off the scan totals with "pics".
+            Assert.Equal(new long[] { 2, 2, 3 }, new[] { parser.TotalFolderCount, parser.TotalFileCount, parser.TotalFolderSize });
 
             // Nothing more comes off at the next rescan, and it all counts again once it is back.
             Run(parser, () => parser.Update(root));
             Assert.Equal(2, root.FolderFileCount);
+            Assert.Equal(new long[] { 2, 2, 3 }, new[] { parser.TotalFolderCount, parser.TotalFileCount, parser.TotalFolderSize });
             Directory.Move(moved, pics);
             Run(parser, () => parser.Update(root));
             Assert.Equal(4, root.FolderFileCount);
             Assert.Equal(10, root.FolderSize);
             Assert.Equal(UpdateStatus.Added, File_(Child(Child(root, "pics"), "old"), "o.gif").UpdateStatus);
+            Assert.Equal(UpdateStatus.Added, Child(root, "pics").UpdateStatus);
+            Assert.Equal(new long[] { 4, 4, 10 }, new[] { parser.TotalFolderCount, parser.TotalFileCount, parser.TotalFolderSize });
         }
 
         [Fact]
@@ -307,6 +332,7 @@ namespace FolderExplorer.Tests
             GlobalOptions.Options.HashMethod = HashMethod.SHA256;
             Make("root/sub/ok.txt", "abc");
             Process.Start("ln", $"-s \"{Path.Combine(dir, "nothing")}\" \"{Path.Combine(dir, "root/sub/dangling")}\"").WaitForExit();
+            Process.Start("ln", $"-s \"{Path.Combine(dir, "nothing")}\" \"{Path.Combine(dir, "root/dangling")}\"").WaitForExit();
             var parser = new ParseFolder();
             var root = Run(parser, () => parser.Parse(Path.Combine(dir, "root")));
 
@@ -317,9 +343,10 @@ namespace FolderExplorer.Tests
             Assert.False(string.IsNullOrEmpty(error.ErrorDescription));
             Assert.DoesNotContain(sub.Files, f => f.FileName == "dangling");
             Assert.Equal(1, sub.ErrorFileCount);
-            Assert.Equal(1, root.ErrorFileCount);
+            Assert.Equal(2, root.ErrorFileCount);
             Assert.Equal(1, root.FolderFileCount);
-            Assert.Equal(1, parser.TotalErrorFileCount);
+            // The root's own error file counts in the scan total too.
+            Assert.Equal(2, parser.TotalErrorFileCount);
         }
 
         [Fact]

@@ -314,6 +314,7 @@ namespace FolderExplorer.Model
                 {
                     _Attributes = value;
                     RaisePropertyChanged(nameof(Attributes));
+                    RaisePropertyChanged(nameof(AttributesName));
                 }
             }
         }

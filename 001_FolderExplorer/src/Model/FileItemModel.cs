@@ -129,9 +129,9 @@ namespace FolderExplorer.Model
                 {
                     _updatestatus = value;
                     RaisePropertyChanged("UpdateStatus");
-                    // Status and StatusTooltip are derived from this value. Only Status is raised
-                    // here, so a bound tooltip may keep its old text.
+                    // Status and StatusTooltip are derived from this value, so both are raised.
                     RaisePropertyChanged("Status");
+                    RaisePropertyChanged("StatusTooltip");
                 }
             }
         }
@@ -283,6 +283,7 @@ namespace FolderExplorer.Model
                 {
                     _Attributes = value;
                     RaisePropertyChanged("Attributes");
+                    RaisePropertyChanged("AttributesName");
                 }
             }
         }
