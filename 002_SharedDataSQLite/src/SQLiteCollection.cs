@@ -121,6 +121,7 @@ namespace Shared.Data.SQLite
 			if (Connection != null)
 			{
 				ConnectionItem item = ConnectionItem.ConnectionList.Find(n => n.FileName == FileName);
+				item.Schemas.Remove(TableSchema);
 				Interlocked.Decrement(ref item.Count);
 
 				if (item.Count == 0)
@@ -463,7 +464,9 @@ namespace Shared.Data.SQLite
 
 			Connection.Execute(sql, item);
 
-			int id = UpdateIndexToIdMap();
+			UpdateIndexToIdMap();
+
+			int id = (int)Connection.LastInsertRowId;
 
 			PrimaryColumnSchema.Property.SetValue(item, id);
 
@@ -487,7 +490,15 @@ namespace Shared.Data.SQLite
 
 			string sql = SqlHelper.BuildInsertQuery(typeof(T), false);
 
-			int n = Connection.Execute(sql, item);
+			Connection.Execute(sql, item);
+
+			UpdateIndexToIdMap();
+
+			if (id == 0)
+			{
+				id = (int)Connection.LastInsertRowId;
+				PrimaryColumnSchema.Property.SetValue(item, id);
+			}
 
 			if (item is INotifyPropertyChanged)
 			{
@@ -498,7 +509,7 @@ namespace Shared.Data.SQLite
 						this,
 						new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item)
 					);
-			return n;
+			return GetIndex(id);
 		}
 
 		public void AddRange(IEnumerable<T> items)
@@ -516,6 +527,12 @@ namespace Shared.Data.SQLite
 
 					Connection.Execute(sql, item, transaction);
 
+					if (id == 0)
+					{
+						id = (int)Connection.LastInsertRowId;
+						PrimaryColumnSchema.Property.SetValue(item, id);
+					}
+
 					CachedItems.Add(id, item);
 
 					if (item is INotifyPropertyChanged)
@@ -529,9 +546,10 @@ namespace Shared.Data.SQLite
 
 			UpdateIndexToIdMap();
 
+			// A batch is reported as a Reset, since views take one item per Add.
 			CollectionChanged?.Invoke(
 					this,
-					new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, items)
+					new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset)
 			);
 		}
 
@@ -555,9 +573,6 @@ namespace Shared.Data.SQLite
 
 		public void CopyTo(T[] array, int arrayIndex)
 		{
-			if (IsReadOnly)
-				throw new ReadOnlyException();
-
 			if (array == null)
 				throw new ArgumentNullException();
 
@@ -704,6 +719,8 @@ namespace Shared.Data.SQLite
 
 			int id = IndexToId[index];
 
+			object item = this[index];
+
 			sql += string.Format(" = {0}", id);
 
 			Connection.Execute(sql);
@@ -717,7 +734,7 @@ namespace Shared.Data.SQLite
 
 			CollectionChanged?.Invoke(
 					this,
-					new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, index)
+					new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index)
 			);
 		}
 		#endregion
@@ -750,6 +767,9 @@ namespace Shared.Data.SQLite
 			{
 				string queryMax = SqlHelper.BuildMaxPrimaryQuery(typeof(T));
 
+				if (!string.IsNullOrEmpty(collection.QueryCondition))
+					queryMax += " WHERE " + collection.QueryCondition;
+
 				var e = collection.Connection.Query<int>(queryMax);
 
 				indexMax = e.First();
@@ -776,7 +796,12 @@ namespace Shared.Data.SQLite
 			{
 				string query = SqlHelper.BuildMaxPrimaryQuery(typeof(T), true);
 
-				query += string.Format(" > {0} LIMIT 1", index);
+				query += string.Format(" > {0}", index);
+
+				if (!string.IsNullOrEmpty(collection.QueryCondition))
+					query += " AND (" + collection.QueryCondition + ")";
+
+				query += " LIMIT 1";
 
 				var e = collection.Connection.Query<int>(query);
 

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
@@ -98,6 +100,48 @@ namespace FolderExplorer.Tests
 
 			Assert.Equal(4, row.ID);
 			Assert.Equal(new long[] { 1, 2, 3, 4 }, Enumerate(c).Select(n => n.ID));
+
+			// Through IList: the new row's position comes back, and Count has it.
+			Assert.Equal(4, ((IList)c).Add(new FileListByCreationDateModel { ID = 5, FolderID = 9 }));
+			Assert.Equal(5, c.Count);
+
+			// A row outside the filter still gets the key it was stored under.
+			c.QueryCondition = "FolderID = 7";
+			var hidden = new FileListByCreationDateModel { FolderID = 9 };
+			c.Add(hidden);
+			Assert.Equal(6, hidden.ID);
+			c.Dispose();
+		}
+
+		[Fact]
+		public void AddRange_ItemsWithoutKeysGetTheKeysTheyWereStoredUnder()
+		{
+			var c = new SQLiteCollection<FileListByCreationDateModel>(file, true);
+			c.CreateTable();
+			var rows = new[] { new FileListByCreationDateModel { FolderID = 7 }, new FileListByCreationDateModel { FolderID = 8 } };
+
+			c.AddRange(rows);
+
+			Assert.Equal(new long[] { 1, 2 }, rows.Select(n => n.ID));
+			Assert.Equal(8, Row(c, 1).FolderID);
+			c.Dispose();
+		}
+
+		[Fact]
+		public void ChangeEvents_ReportTheRemovedRowAndABatchAsReset()
+		{
+			var events = new List<NotifyCollectionChangedEventArgs>();
+			var c = new SQLiteCollection<FileListByCreationDateModel>(file, true);
+			c.CreateTable();
+			c.CollectionChanged += (s, e) => events.Add(e);
+			c.AddRange(new[] { new FileListByCreationDateModel { ID = 1 }, new FileListByCreationDateModel { ID = 2 } });
+
+			c.RemoveAt(1);
+
+			Assert.Equal(NotifyCollectionChangedAction.Reset, events[0].Action);
+			Assert.Equal(NotifyCollectionChangedAction.Remove, events[1].Action);
+			Assert.Equal(2, ((FileListByCreationDateModel)events[1].OldItems[0]).ID);
+			Assert.Equal(1, events[1].OldStartingIndex);
 			c.Dispose();
 		}
 
@@ -123,6 +167,17 @@ namespace FolderExplorer.Tests
 
 			Assert.Equal(2, c.Count);
 			Assert.Equal(new long[] { 1, 3 }, new[] { Row(c, 0).ID, Row(c, 1).ID });
+			Assert.Equal(new long[] { 1, 3 }, Enumerate(c).Select(n => n.ID));
+			c.Dispose();
+		}
+
+		[Fact]
+		public void ReadOnlyCollection_CanStillBeCopiedToAList()
+		{
+			var c = CreateWithRows();
+			c.IsReadOnly = true;
+
+			Assert.Equal(new long[] { 1, 2, 3 }, new List<FileListByCreationDateModel>(c).Select(n => n.ID));
 			c.Dispose();
 		}
 
@@ -133,6 +188,20 @@ namespace FolderExplorer.Tests
 
 			Assert.False(c.OpenDatabase(file));
 			c.Dispose();
+		}
+
+		[Fact]
+		public void OpenDatabase_AfterDisposeWhileAnotherTableKeepsTheFileOpen_OpensAgain()
+		{
+			var dates = CreateWithRows();
+			var names = new SQLiteCollection<FileNameMapModel>(file, true);
+			dates.Dispose();
+
+			var again = new SQLiteCollection<FileListByCreationDateModel>();
+			Assert.True(again.OpenDatabase(file));
+			Assert.Equal(3, again.Count);
+			again.Dispose();
+			names.Dispose();
 		}
 
 		[Fact]
