@@ -17,10 +17,10 @@ namespace FolderExplorer
         /// The object passed in becomes the DataContext as given, with no check of its type. OK or
         /// releasing Escape closes the window.
         /// </summary>
-        public FolderPropertyDialog(Object file)
+        public FolderPropertyDialog(Object folder)
         {
             InitializeComponent();
-            this.DataContext = file;
+            this.DataContext = folder;
         }
 
         private void buttonOK_Click(object sender, RoutedEventArgs e)

@@ -151,7 +151,7 @@ namespace FolderExplorer
             Shared.Resources.Properties.SetResource("FolderExplorer.Properties.Resources");
             this.listSearchResult = new List<SearchResult>();
             collectionStatusTab = new ObservableCollection<TabItem>();
-            this.tabControllStatus.ItemsSource = collectionStatusTab;
+            this.tabControlStatus.ItemsSource = collectionStatusTab;
             tabLog = new TabItem();
             tabLog.Header = Properties.Resources.Log;
             tabLog.Width = 75;
@@ -163,15 +163,15 @@ namespace FolderExplorer
             // ResetStatusTab needs listSearchResult and tabLog, both created above.
             this.ResetStatusTab();
             this.ApplicationName = Directories.ApplicationName + " " + Directories.ApplicationVersion;
-            this.InitializeListConextMenu(listBoxLog, ControlType.Log);
-            this.InitializeListConextMenu(this.dataGridFiles, ControlType.FileList);
-            this.InitializeListConextMenu(this.dataGridFolders, ControlType.FolderList);
-            this.InitializeListConextMenu(this.treeView, ControlType.FolderTree);
-            this.InitializeListConextMenu(this.dataGridErrorFiles, ControlType.ErrorList);
-            this.InitializeListConextMenu(this.dataGridLastWrite, ControlType.LastWriteDateList);
-            this.InitializeListConextMenu(this.dataGridCreation, ControlType.CreateDateList);
-            this.InitializeListConextMenu(this.dataGridLastAccess, ControlType.LastAccessDateList);
-            this.InitializeListConextMenu(this.dataGridFileTypes, ControlType.FileTypeList);
+            this.InitializeListContextMenu(listBoxLog, ControlType.Log);
+            this.InitializeListContextMenu(this.dataGridFiles, ControlType.FileList);
+            this.InitializeListContextMenu(this.dataGridFolders, ControlType.FolderList);
+            this.InitializeListContextMenu(this.treeView, ControlType.FolderTree);
+            this.InitializeListContextMenu(this.dataGridErrorFiles, ControlType.ErrorList);
+            this.InitializeListContextMenu(this.dataGridLastWrite, ControlType.LastWriteDateList);
+            this.InitializeListContextMenu(this.dataGridCreation, ControlType.CreateDateList);
+            this.InitializeListContextMenu(this.dataGridLastAccess, ControlType.LastAccessDateList);
+            this.InitializeListContextMenu(this.dataGridFileTypes, ControlType.FileTypeList);
             Log = new ObservableCollection<LogItem>();
             listBoxLog.ItemsSource = Log;
             listBoxLog.DisplayMemberPath = "Message";
@@ -377,7 +377,7 @@ namespace FolderExplorer
             result.DataGrid.MouseDoubleClick += ListAndGrid_MouseDoubleClick;
             result.DataGrid.SelectionChanged += dataGridSearchResult_SelectionChanged;
             result.DataGrid.ItemsSource = result.ResultList;
-            this.InitializeListConextMenu(result.DataGrid, ControlType.SearchResult);
+            this.InitializeListContextMenu(result.DataGrid, ControlType.SearchResult);
             Grid tabGrid = new Grid();
             if (result.ListBox != null)
             {
@@ -808,7 +808,7 @@ namespace FolderExplorer
             this.hashMenuCommand.Add(item, tag);
             return item;
         }
-        private void InitializeListConextMenu(Control control, ControlType controltype)
+        private void InitializeListContextMenu(Control control, ControlType controltype)
         {
             ContextMenu popupMenu = new ContextMenu();
             ContextMenuTag tag = new ContextMenuTag();
@@ -946,7 +946,7 @@ namespace FolderExplorer
                         e.CanExecute = true;
                     }
                     return;
-                case "SaveDabaseAs":
+                case "SaveDatabaseAs":
                     if (RootFolderNode.Count > 0 && !this.parseFolder.IsRunning() && !string.IsNullOrWhiteSpace(DataFileName))
                     {
                         e.CanExecute = true;
@@ -1001,7 +1001,7 @@ namespace FolderExplorer
                     // dialog.
                     this.SaveDatabase(DataFileName);
                     break;
-                case "SaveDabaseAs":
+                case "SaveDatabaseAs":
                     this.SaveDatabase(null);
                     break;
                 case "Options":
@@ -1437,7 +1437,7 @@ namespace FolderExplorer
         private void Menu_Click(object sender, RoutedEventArgs e)
         {
             MenuItem? item = sender as MenuItem;
-            // Menu items are added straight to their ContextMenu in InitializeListConextMenu, so
+            // Menu items are added straight to their ContextMenu in InitializeListContextMenu, so
             // Parent is that menu.
             ControlConditions conditions = new ControlConditions((ContextMenu)item.Parent);
             if (item.Tag is MenuTag)

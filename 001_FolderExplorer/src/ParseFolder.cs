@@ -28,7 +28,7 @@ namespace FolderExplorer
         private long _TotalFileCount = 0;
         private long _TotalErrorFileCount = 0;
 
-        private long CallsktackCount = 0;
+        private long CallStackCount = 0;
 
 
         public event EventHandler<FolderEventArgs> StatusEvent;
@@ -90,7 +90,7 @@ namespace FolderExplorer
             }
             else
                 await folder.UpdateFiles(false);
-            CallsktackCount = 0;
+            CallStackCount = 0;
             ExplorerFolderMainAsync(folder, false);
             return folder;
         }
@@ -133,7 +133,7 @@ namespace FolderExplorer
             Interlocked.Add(ref _TotalFileCount, folder.Files.Count * -1);
             Interlocked.Add(ref _TotalErrorFileCount, folder.ErrorFileCount * -1);
             await folder.UpdateFiles(true);
-            CallsktackCount = 0;
+            CallStackCount = 0;
             //start folder search
             await ExplorerFolderMainAsync(folder, true);
 
@@ -207,10 +207,10 @@ namespace FolderExplorer
             await mtask;
             await threadPool.WaitAll();
 
-            // Busy-waits until every ExplorerFolderAsync call has decremented CallsktackCount.
+            // Busy-waits until every ExplorerFolderAsync call has decremented CallStackCount.
             // Child scans are started on pool tasks without being awaited, so WaitAll alone is not
             // relied on to mean the whole tree is done.
-            while(CallsktackCount > 0)
+            while(CallStackCount > 0)
             {
                 Thread.Sleep(10);
             }
@@ -266,7 +266,7 @@ namespace FolderExplorer
             // This is paired with the decrement at the end of the method, and the wait loop in
             // ExplorerFolderMainAsync depends on the pair. The cancellation return above exits
             // before this increment, so a cancelled call never leaves the count raised.
-            Interlocked.Increment(ref CallsktackCount);
+            Interlocked.Increment(ref CallStackCount);
 
             var dirs = Shared.Windows.DirectoryUtil.EnumerateDirectoriesData(path, "*", SearchOption.TopDirectoryOnly);
 
@@ -483,16 +483,16 @@ namespace FolderExplorer
             node.IsParsed = true;
             foreach (var item in listFolders)
             {
-                // This task is not awaited. Completion is tracked through CallsktackCount instead:
+                // This task is not awaited. Completion is tracked through CallStackCount instead:
                 // the child is counted before its task starts, and the task drops that count once
                 // the child's scan holds its own, so the wait loop never sees zero while a child
                 // task is still queued.
-                var task = threadPool.RunTask(() => {  ExplorerFolderAsync(item.Key, item.Value, fDiffCheck); Interlocked.Decrement(ref CallsktackCount); });
+                var task = threadPool.RunTask(() => {  ExplorerFolderAsync(item.Key, item.Value, fDiffCheck); Interlocked.Decrement(ref CallStackCount); });
                 // When the pool gives back no task, the child is scanned inline on this call, so
                 // no folder is skipped.
                 if (task != null)
                 {
-                    Interlocked.Increment(ref CallsktackCount);
+                    Interlocked.Increment(ref CallStackCount);
                     task.Start();
                 }
                 else
@@ -501,7 +501,7 @@ namespace FolderExplorer
 
             // This must run on every path that passed the increment, or ExplorerFolderMainAsync
             // waits forever.
-            Interlocked.Decrement(ref CallsktackCount);
+            Interlocked.Decrement(ref CallStackCount);
             // The direct subfolder count is added only on a fresh parse. A diff pass leaves the
             // stored count as it is.
             if(!fDiffCheck)

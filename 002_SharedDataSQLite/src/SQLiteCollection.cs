@@ -615,7 +615,7 @@ namespace Shared.Data.SQLite
 
 		public IEnumerator<T> GetEnumerator()
 		{
-			return new SQLiteEnumurator<T>(this);
+			return new SQLiteEnumerator<T>(this);
 		}
 
 		IEnumerator IEnumerable.GetEnumerator()
@@ -745,7 +745,7 @@ namespace Shared.Data.SQLite
 		}
 	}
 
-	public class SQLiteEnumurator<T> : IEnumerator<T>
+	public class SQLiteEnumerator<T> : IEnumerator<T>
 	{
 		public object[] value;
 		public int index;
@@ -753,7 +753,7 @@ namespace Shared.Data.SQLite
 
 		SQLiteCollection<T> collection;
 
-		public SQLiteEnumurator(SQLiteCollection<T> _collection)
+		public SQLiteEnumerator(SQLiteCollection<T> _collection)
 		{
 			collection = _collection;
 
