@@ -36,7 +36,6 @@ namespace FolderExplorer
                 // If that resource is missing, the default list is used.
                 string cultureResourceName = $"FolderExplorer.Resources.ExtensionList-{currentCulture.ToString().ToLower()}.csv";
 
-                var list = myAssembly.GetManifestResourceNames();
                 myStream = myAssembly.GetManifestResourceStream(cultureResourceName);
                 if (myStream == null)
                 {

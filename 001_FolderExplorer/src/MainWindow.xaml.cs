@@ -251,7 +251,6 @@ namespace FolderExplorer
         }
         bool Filter(object obj)
         {
-            FolderNode file = (FolderNode)obj;
             return true;
         }
         /// <summary>
@@ -967,8 +966,6 @@ namespace FolderExplorer
         }
         private void CommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            string commandName = ((RoutedCommand)e.Command).Name;
-            string sendername = ((FrameworkElement)sender).Name;
             string? parameter;
             if (e.Parameter is string)
             {
@@ -1374,7 +1371,7 @@ namespace FolderExplorer
         private void ContextMenu_ContextMenuOpening(object? sender, ContextMenuEventArgs e)
         {
             // Enabled states are recomputed from the current selection each time the menu opens.
-            ControlConditions conditions = new ControlConditions((((FrameworkElement)e.Source).ContextMenu));
+            ControlConditions conditions = new ControlConditions(((FrameworkElement)e.Source).ContextMenu);
             foreach (object? o in conditions.ContextMenu.Items)
             {
                 if (o is MenuItem)
@@ -1582,7 +1579,7 @@ namespace FolderExplorer
                         case ContextMenuCommand.Property:
                             if (conditions.IsSingleSelected)
                             {
-                                this.FileAndFolderPropertyDialog((Control)conditions.Tree);
+                                this.FileAndFolderPropertyDialog(conditions.Tree);
                                 return;
                             }
                             break;
@@ -1753,7 +1750,7 @@ namespace FolderExplorer
                         case ContextMenuCommand.Property:
                             if (conditions.IsSingleSelected)
                             {
-                                this.FileAndFolderPropertyDialog((Control)conditions.Grid);
+                                this.FileAndFolderPropertyDialog(conditions.Grid);
                             }
                             return;
                     }
@@ -1835,7 +1832,7 @@ namespace FolderExplorer
                         case ContextMenuCommand.Property:
                             if (conditions.IsSingleSelected)
                             {
-                                this.FileAndFolderPropertyDialog((Control)conditions.Grid);
+                                this.FileAndFolderPropertyDialog(conditions.Grid);
                             }
                             return;
                     }
@@ -1989,7 +1986,7 @@ namespace FolderExplorer
                         case ContextMenuCommand.Property:
                             if (conditions.IsSingleSelected)
                             {
-                                this.FileAndFolderPropertyDialog((Control)conditions.Grid);
+                                this.FileAndFolderPropertyDialog(conditions.Grid);
                             }
                             break;
                     }
@@ -2085,30 +2082,27 @@ namespace FolderExplorer
         /// </summary>
         private int ExportFolderTreeToExcelRecursive(IXLWorksheet worksheet, FolderNode parent, int depth, int row)
         {
-            using (XLWorkbook workbook = new XLWorkbook())
+            foreach (FolderNode node in parent.Children)
             {
-                foreach (FolderNode node in parent.Children)
+                int cell = 1;
+                // The first column counts only the files directly in the folder.
+                // FolderFileCount follows as the total under it, matching the header order.
+                worksheet.Cell(row, cell++).Value = node?.Files?.Count();
+                worksheet.Cell(row, cell++).Value = node.FolderFileCount;
+                worksheet.Cell(row, cell++).Value = node.SizeInFolder;
+                worksheet.Cell(row, cell++).Value = node.FolderFolderCount;
+                worksheet.Cell(row, cell++).Value = node.FolderSize;
+                // Ratios are held as percentages and divided by 100 to suit the "0.00%"
+                // format. For example, 12.5 is written as 0.125 and shows as 12.50%.
+                worksheet.Cell(row, cell++).Value = node.FileCountRatio == 0 ? 0 : (node.FileCountRatio / 100);
+                worksheet.Cell(row, cell++).Value = node.SizeRatio == 0 ? 0 : (node.SizeRatio / 100);
+                // After seven value columns, cell is 8, so the name goes to column 8 + depth -
+                // 1.
+                worksheet.Cell(row, cell + depth - 1).Value = node.FolderName;
+                row += 1;
+                if (node?.Children?.Count() > 0)
                 {
-                    int cell = 1;
-                    // The first column counts only the files directly in the folder.
-                    // FolderFileCount follows as the total under it, matching the header order.
-                    worksheet.Cell(row, cell++).Value = node?.Files?.Count();
-                    worksheet.Cell(row, cell++).Value = node.FolderFileCount;
-                    worksheet.Cell(row, cell++).Value = node.SizeInFolder;
-                    worksheet.Cell(row, cell++).Value = node.FolderFolderCount;
-                    worksheet.Cell(row, cell++).Value = node.FolderSize;
-                    // Ratios are held as percentages and divided by 100 to suit the "0.00%"
-                    // format. For example, 12.5 is written as 0.125 and shows as 12.50%.
-                    worksheet.Cell(row, cell++).Value = node.FileCountRatio == 0 ? 0 : (node.FileCountRatio / 100);
-                    worksheet.Cell(row, cell++).Value = node.SizeRatio == 0 ? 0 : (node.SizeRatio / 100);
-                    // After seven value columns, cell is 8, so the name goes to column 8 + depth -
-                    // 1.
-                    worksheet.Cell(row, cell + depth - 1).Value = node.FolderName;
-                    row += 1;
-                    if (node?.Children?.Count() > 0)
-                    {
-                        row = ExportFolderTreeToExcelRecursive(worksheet, node, depth + 1, row);
-                    }
+                    row = ExportFolderTreeToExcelRecursive(worksheet, node, depth + 1, row);
                 }
             }
             // The return value is the next free row, so the caller carries on below the rows

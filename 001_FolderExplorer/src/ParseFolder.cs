@@ -73,7 +73,6 @@ namespace FolderExplorer
             folder.CreationTime = di.CreationTime;
             folder.LastAccessTime = di.LastAccessTime;
             folder.LastWriteTime = di.LastWriteTime;
-            folder.Attributes = di.Attributes;
             folder.FolderFolderCount = 1;
 
 
@@ -326,7 +325,7 @@ namespace FolderExplorer
                                     // It is applied after UpdateFiles, so the file scan uses the
                                     // real path.
                                     childNode.FolderFullName = childNode.FolderFullName.Substring(0, childNode.FolderFullName.Length - childNode.FolderName.Length);
-                                    childNode.FolderName = string.Format("D{0:D8}", (long)(fidx - 1));
+                                    childNode.FolderName = string.Format("D{0:D8}", fidx - 1);
                                     childNode.FolderFullName += childNode.FolderName;
                                 }
 
@@ -462,7 +461,7 @@ namespace FolderExplorer
                                     // This is the same renaming as in the diff branch. It must
                                     // stay after UpdateFiles, which still needs the real FullName.
                                     childNode.FolderFullName = childNode.FolderFullName.Substring(0, childNode.FolderFullName.Length - childNode.FolderName.Length);
-                                    childNode.FolderName = string.Format("D{0:D8}", (long)(fidx - 1));
+                                    childNode.FolderName = string.Format("D{0:D8}", fidx - 1);
                                     childNode.FolderFullName += childNode.FolderName;
                                 }
 

@@ -685,8 +685,8 @@ namespace Shared.Data.SQLite
 
 		public int IndexOf(object value)
 		{
-			uint id = (uint)Convert.ToInt32(value.GetType().GetProperty("ID").GetValue(value));
-			return IndexToId.IndexOfValue((int)id);
+			int id = Convert.ToInt32(value.GetType().GetProperty("ID").GetValue(value));
+			return IndexToId.IndexOfValue(id);
 		}
 
 		public void Insert(int index, T item)
