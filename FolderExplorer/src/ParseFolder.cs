@@ -348,9 +348,6 @@ namespace FolderExplorer
                                     currentNode.CreationTime = (folder.CreationTime);
                                 }
                                 //フォルダ情報を一旦減らして再読み込みしよう
-                                var t1 = currentNode.SizeInFolder;
-                                var t2 = currentNode.Files.Count;
-                                var t3 = currentNode.FolderSize;
 
                                 // The folder's old share is removed from the totals and the
                                 // reloaded share is added back below. Only the difference remains:
